@@ -75,7 +75,7 @@ namespace CallMonitor
         /// 32767 is the largest Int16 value. The Options dialog can replace it.
         /// </summary>
         public ushort MAX_ITEM_COUNT = 32767;
-        public string m_strLogFilename = null;		
+        public string m_strLogFilename = strLogFilePath;		
 		
 		/// <summary>
 		/// Required designer variable.
@@ -84,6 +84,30 @@ namespace CallMonitor
 		#endregion Variable Declarations
 		
 		#region Initialization
+		public CallMonitorForm()
+		{
+			InitializeComponent();
+
+			// StartCallMonitor is created as "0" when absent; Dispose removes a value created here.
+			Microsoft.Win32.RegistryKey RegHKCU = Microsoft.Win32.Registry.CurrentUser;
+			Microsoft.Win32.RegistryKey RegTekVISASubKey = RegHKCU.CreateSubKey("Software\\Zalrotor\\TekVisa\\Preferences");
+			if(RegTekVISASubKey.GetValue("StartCallMonitor") == null)
+			{
+				RegTekVISASubKey.SetValue("StartCallMonitor", "0");
+				m_bRegistryKeyCreated = true;
+			}
+			RegTekVISASubKey.Close();
+			RegHKCU.Close();
+
+			//
+			// Subscribe to VISA PTY
+			//
+			VisaRMShared = new VisaRMClass();
+			IVisaCallback = VisaRMShared;
+			CommandProc = new _IVisaRMCallbacksEvents_ExecuteCommandProcEventHandler(ExecuteCommand);
+			IVisaCallback.ExecuteCommandProc += CommandProc;
+		}
+
 		protected override void Dispose(bool disposing)
 		{
 			//
@@ -966,7 +990,10 @@ namespace CallMonitor
 		public bool WriteToLogFile(string s)
 		{
 			// The file is opened, flushed and closed for every entry, so each line is on disk as
-			// soon as it is written. This replaces fp each time.
+			// soon as it is written. An fp still open, as Ctrl+L leaves it, is closed first so the
+			// file can be opened again; fp is then replaced.
+			if(fp != null)
+				fp.Close();
 			fp = File.AppendText(m_strLogFilename);
 			if(fp != null)
 			{
