@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Printing;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using CallMonitor;
 using Microsoft.Win32;
@@ -232,7 +233,7 @@ public class CallMonitorTests
 			form.ExecuteCommand("0.3 viClose(0x1)");
 			string strData;
 			form.listViewCallMonitor.CopyAll(out strData);
-			typeof(CallMonitorForm).GetField("m_strCallMonitorData", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(form, strData);
+			typeof(CallMonitorForm).GetField("m_strCallMonitorData", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, strData);
 			using(Bitmap page = new Bitmap(100, 100))
 			using(Graphics graphics = Graphics.FromImage(page))
 			{
@@ -315,7 +316,7 @@ public class CallMonitorTests
 			});
 			Click(form, "menuItemAbout");
 			Assert.Equal("About Call Monitor", strTitle);
-			Assert.Equal("Call Monitor\n" + Application.ProductVersion, strLabel);
+			Assert.Equal("Call Monitor\n" + typeof(About).Assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>().InformationalVersion, strLabel);
 			form.Close();
 		});
 	}
