@@ -7,6 +7,7 @@ using Xunit;
 public class LoadSRMintoISDTests : IDisposable
 {
 	const string strEmptyISD = "<ZalrotorInstalledSoftwareDatabase />";
+	static string strTwoProductISD = "<ZalrotorInstalledSoftwareDatabase>" + WorkProduct("Scope Driver", "1.0") + WorkProduct("Probe Tool", "3") + "</ZalrotorInstalledSoftwareDatabase>";
 	string m_strDir = Path.Combine(Path.GetTempPath(), "LoadSRMintoISDTests");
 	string m_strDefaultISD = File.ReadAllText(TekISWDMgr.getISWDPath());
 
@@ -53,7 +54,7 @@ public class LoadSRMintoISDTests : IDisposable
 	[Fact]
 	public void InstallReplacesProductOfThatNameAndKeepsOthers()
 	{
-		string strISD = Write("isd.xml", "<ZalrotorInstalledSoftwareDatabase>" + WorkProduct("Scope Driver", "1.0") + WorkProduct("Probe Tool", "3") + "</ZalrotorInstalledSoftwareDatabase>");
+		string strISD = Write("isd.xml", strTwoProductISD);
 		LoadSRMintoISD.Main(new string[] { Write("srm.xml", SRM("Scope Driver", "2.1")), strISD });
 		Assert.Equal("Scope Driver 2.1;Probe Tool 3;", Installed(strISD));
 	}
@@ -78,8 +79,7 @@ public class LoadSRMintoISDTests : IDisposable
 	[Fact]
 	public void RemoveDeletesThatProductFromDefaultISDOnly()
 	{
-		string strISD = "<ZalrotorInstalledSoftwareDatabase>" + WorkProduct("Scope Driver", "1.0") + WorkProduct("Probe Tool", "3") + "</ZalrotorInstalledSoftwareDatabase>";
-		File.WriteAllText(TekISWDMgr.getISWDPath(), strISD);
+		File.WriteAllText(TekISWDMgr.getISWDPath(), strTwoProductISD);
 		LoadSRMintoISD.Main(new string[] { "-remove", "Scope Driver" });
 		Assert.Equal("Probe Tool 3;", Installed(TekISWDMgr.getISWDPath()));
 

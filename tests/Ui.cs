@@ -55,12 +55,11 @@ static class Ui
 	}
 
 	/// <summary>
-	/// Runs answer on the next window that is not one of those open now, from inside its modal loop.
+	/// Runs answer on the next window opened after this call, from inside its modal loop.
 	/// </summary>
 	public static void OnNextDialog(Action<Form> answer)
 	{
-		FormCollection open = Application.OpenForms;
-		int nOpen = open.Count;
+		int nOpen = Application.OpenForms.Count;
 		System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
 		timer.Interval = 50;
 		timer.Tick += delegate

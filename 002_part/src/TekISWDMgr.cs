@@ -26,9 +26,7 @@ public class TekISWDMgr
 
 	public static XmlNode getNode(string xpath)
 	{
-		XmlDocument doc = new XmlDocument();
-		doc.Load(cfgFile);
-		return doc.SelectSingleNode(xpath);
+		return Load().SelectSingleNode(xpath);
 	}
 
 	/// <summary>
@@ -37,8 +35,7 @@ public class TekISWDMgr
 	/// </summary>
 	public static void replaceElement(string xpath, XmlNode node)
 	{
-		XmlDocument doc = new XmlDocument();
-		doc.Load(cfgFile);
+		XmlDocument doc = Load();
 		XmlNode newNode = doc.ImportNode(node, true);
 		XmlNode oldNode = doc.SelectSingleNode(xpath);
 		if(oldNode != null)
@@ -53,13 +50,19 @@ public class TekISWDMgr
 	/// </summary>
 	public static void removeElement(string xpath)
 	{
-		XmlDocument doc = new XmlDocument();
-		doc.Load(cfgFile);
+		XmlDocument doc = Load();
 		XmlNode oldNode = doc.SelectSingleNode(xpath);
 		if(oldNode != null)
 		{
 			oldNode.ParentNode.RemoveChild(oldNode);
 			doc.Save(cfgFile);
 		}
+	}
+
+	private static XmlDocument Load()
+	{
+		XmlDocument doc = new XmlDocument();
+		doc.Load(cfgFile);
+		return doc;
 	}
 }
