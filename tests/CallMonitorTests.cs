@@ -96,6 +96,10 @@ public class CallMonitorTests
 			Assert.Equal("0.2", items[0].SubItems[1].Text);
 			Assert.Equal("viClose(0x1)", items[0].SubItems[2].Text);
 			Assert.Equal("viRead(0x2, 5)", items[1].SubItems[2].Text);
+			form.MAX_ITEM_COUNT = 1;
+			form.ExecuteCommand("0.4 viClear(0x2)");
+			Assert.Equal(1, items.Count);
+			Assert.Equal("viClear(0x2)", items[0].SubItems[2].Text);
 			form.Close();
 		});
 	}
@@ -172,7 +176,10 @@ public class CallMonitorTests
 	{
 		Ui.Run("", delegate
 		{
+			string strFixedPath = (string)typeof(CallMonitorForm).GetField("strLogFilePath", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+			File.Delete(strFixedPath);
 			CallMonitorForm form = Open();
+			form.m_strLogFilename = Path.Combine(Path.GetTempPath(), "CallMonitorTest.log");
 			File.Delete(form.m_strLogFilename);
 			Click(form, "menuItemLogToFile");
 			form.ExecuteCommand("0.1 viOpen(0x1)");
@@ -184,6 +191,7 @@ public class CallMonitorTests
 			form.Close();
 			string[] lines = File.ReadAllLines(form.m_strLogFilename);
 			File.Delete(form.m_strLogFilename);
+			Assert.False(File.Exists(strFixedPath));
 			Assert.Equal(2, lines.Length);
 			Assert.EndsWith(" Duration: 0.1 Command: viOpen(0x1)", lines[0]);
 			Assert.EndsWith(" Duration: 0.3 Command: viClose(0x1)", lines[1]);
@@ -267,11 +275,15 @@ public class CallMonitorTests
 			{
 				Ui.Get<TextBox>(options, "textBoxMaxListSize").Text = "5";
 				Ui.Get<PictureBox>(options, "pictureBoxASCIIcolor").BackColor = Color.Blue;
+				Ui.Get<CheckBox>(options, "checkBoxLogToFile").Checked = true;
+				Ui.Get<TextBox>(options, "textBoxLogFilePath").Text = "Typed.log";
 				Ui.Call(options, "pictureBoxOK_Click", null, EventArgs.Empty);
 			});
 			Click(form, "menuItemOptions");
 			Assert.Equal(5, form.MAX_ITEM_COUNT);
 			Assert.Equal(Color.Blue, form.m_DisplayColor);
+			Assert.Equal("Typed.log", form.m_strLogFilename);
+			Assert.True(Checked(form, "menuItemLogToFile"));
 			form.Close();
 		});
 	}
@@ -292,10 +304,13 @@ public class CallMonitorTests
 					Ui.Call(options, "pictureBoxOK_Click", null, EventArgs.Empty);
 					Assert.True(options.Visible);
 				}
+				Ui.OnNextDialog(delegate(Form message) { nMessages++; message.Close(); });
+				Ui.Call(options, "ProcessCmdKey", new Message(), Keys.Enter);
+				Assert.True(options.Visible);
 				Ui.Call(options, "pictureBoxCancel_Click", null, EventArgs.Empty);
 			});
 			Click(form, "menuItemOptions");
-			Assert.Equal(2, nMessages);
+			Assert.Equal(3, nMessages);
 			Assert.Equal(32767, form.MAX_ITEM_COUNT);
 			form.Close();
 		});

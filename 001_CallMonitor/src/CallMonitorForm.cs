@@ -546,11 +546,11 @@ namespace CallMonitor
 			
 			//check if listview contains max items allowed
 			//if it does, remove earlier entries as per limit specified
-			if(listViewCallMonitor.Items.Count >= MAX_ITEM_COUNT)
+			while(listViewCallMonitor.Items.Count >= MAX_ITEM_COUNT)
 			{
-				// When Count equals MAX_ITEM_COUNT the index is 0, so the oldest entry is dropped
-				// before the new one is appended.
-				listViewCallMonitor.Items[listViewCallMonitor.Items.Count - MAX_ITEM_COUNT].Remove();
+				// The oldest entries are dropped until the new one fits, so a lowered limit
+				// trims the list when the next entry arrives.
+				listViewCallMonitor.Items[0].Remove();
 			}
 			listViewCallMonitor.AppendList(GetCurrentTime(), m_strDuration, m_strCommand, m_DisplayColor);
 
@@ -839,10 +839,11 @@ namespace CallMonitor
 			}
 			
 			//if more lines exist, print another page.
-			if (line != null)
+			if (line != null && m_strCallMonitorData.Length > 0)
 				ev.HasMorePages = true;
 			else
 				ev.HasMorePages = false;
+			myFont.Dispose();
 		}
 
 		private string GetLine(string strDataIn, out string strDataOut)
@@ -1037,14 +1038,14 @@ namespace CallMonitor
 				case Keys.Control | Keys.Back | Keys.Delete:
 					listViewCallMonitor.Items.Clear();
 					break;
-				// Unlike the menu item, Ctrl+L also opens fp on the fixed log path when logging is
-				// turned on.
+				// Unlike the menu item, Ctrl+L also opens fp on the log file when logging is turned
+				// on.
 				case Keys.Control | Keys.L:
 					if(menuItemLogToFile.Checked.Equals(false))
 					{
 						menuItemLogToFile.Checked = true;
 						m_bLogToFile = true;
-						fp = File.AppendText(strLogFilePath);
+						fp = File.AppendText(m_strLogFilename);
 						m_bfpCreated = true;
 					}
 					else

@@ -274,8 +274,8 @@ namespace CallMonitor
 
 		private void pictureBoxASCIIcolor_Click(object sender, System.EventArgs e)
 		{
-			DisplaycolorDialog.ShowDialog();
-			pictureBoxASCIIcolor.BackColor = DisplaycolorDialog.Color;
+			if(DisplaycolorDialog.ShowDialog() == DialogResult.OK)
+				pictureBoxASCIIcolor.BackColor = DisplaycolorDialog.Color;
 			
 		}
 
@@ -322,7 +322,8 @@ namespace CallMonitor
 					m_parentForm.m_bLogToFile = true;
 					textBoxLogFilePath.Enabled = true;
 					buttonFileOpen.Enabled = true;
-					// The chosen file name reaches the parent only when logging is on.
+					// The typed or chosen file name reaches the parent only when logging is on.
+					m_strLogFilename = textBoxLogFilePath.Text;
 					m_parentForm.m_strLogFilename = m_strLogFilename;
 				}
 				else {
@@ -374,9 +375,11 @@ namespace CallMonitor
 			// Enter and Escape stand in for the OK and Cancel pictures, which take no focus.
 			if (keyData == Keys.Enter)
 			{
-				StoreValue();
-				DialogResult = DialogResult.OK;
-				this.Close();
+				if(!StoreValue())
+				{
+					DialogResult = DialogResult.OK;
+					this.Close();
+				}
 			}
 			else if (keyData == Keys.Escape)
 			{
@@ -387,7 +390,7 @@ namespace CallMonitor
 		}
 
 		/// <summary>
-		/// The chosen path is kept in m_strLogFilename until StoreValue passes it to the parent.
+		/// The chosen path is put in the text box, which StoreValue passes to the parent.
 		/// </summary>
 		private void buttonFileOpen_Click(object sender, System.EventArgs e)
 		{
@@ -404,7 +407,7 @@ namespace CallMonitor
 				textBoxLogFilePath.Text = saveDlg.FileName;
 				m_strLogFilename = textBoxLogFilePath.Text;
 			}
-			
+			saveDlg.Dispose();
 		}
 	}
 }
