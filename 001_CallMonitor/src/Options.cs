@@ -375,11 +375,7 @@ namespace CallMonitor
 			// Enter and Escape stand in for the OK and Cancel pictures, which take no focus.
 			if (keyData == Keys.Enter)
 			{
-				if(!StoreValue())
-				{
-					DialogResult = DialogResult.OK;
-					this.Close();
-				}
+				pictureBoxOK_Click(this, System.EventArgs.Empty);
 			}
 			else if (keyData == Keys.Escape)
 			{
