@@ -45,7 +45,7 @@ namespace CallMonitor
 		private System.Windows.Forms.MenuItem menuItemTalkerListener;
 		private System.Windows.Forms.MenuItem menuItemInstrumentManager;
 		private System.Windows.Forms.MenuItem menuItemOptions;
-		private System.Windows.Forms.MenuItem menuItem3;
+		private System.Windows.Forms.MenuItem menuItemHelpMenu;
 		private System.Windows.Forms.MenuItem menuItemHelp;
 		private System.Windows.Forms.MenuItem menuItemCustomerSupport;
 		private System.Windows.Forms.MenuItem menuItemAbout;
@@ -183,7 +183,7 @@ namespace CallMonitor
             this.menuItemTalkerListener = new System.Windows.Forms.MenuItem();
             this.menuItemInstrumentManager = new System.Windows.Forms.MenuItem();
             this.menuItemOptions = new System.Windows.Forms.MenuItem();
-            this.menuItem3 = new System.Windows.Forms.MenuItem();
+            this.menuItemHelpMenu = new System.Windows.Forms.MenuItem();
             this.menuItemHelp = new System.Windows.Forms.MenuItem();
             this.menuItemCustomerSupport = new System.Windows.Forms.MenuItem();
             this.menuItemAbout = new System.Windows.Forms.MenuItem();
@@ -266,7 +266,7 @@ namespace CallMonitor
             this.menuItemEdit,
             this.menuItemRun,
             this.menuItemTools,
-            this.menuItem3});
+            this.menuItemHelpMenu});
             // 
             // menuItemFile
             // 
@@ -417,14 +417,14 @@ namespace CallMonitor
             this.menuItemOptions.Text = "&Options...";
             this.menuItemOptions.Click += new System.EventHandler(this.menuItemOptions_Click);
             // 
-            // menuItem3
+            // menuItemHelpMenu
             // 
-            this.menuItem3.Index = 4;
-            this.menuItem3.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+            this.menuItemHelpMenu.Index = 4;
+            this.menuItemHelpMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
             this.menuItemHelp,
             this.menuItemCustomerSupport,
             this.menuItemAbout});
-            this.menuItem3.Text = "&Help";
+            this.menuItemHelpMenu.Text = "&Help";
             // 
             // menuItemHelp
             // 
@@ -470,8 +470,8 @@ namespace CallMonitor
             this.Name = "CallMonitorForm";
             this.SizeGripStyle = System.Windows.Forms.SizeGripStyle.Show;
             this.Text = "OpenChoice Call Monitor";
-            this.Load += new System.EventHandler(this.Form1_Load);
-            this.Resize += new System.EventHandler(this.Form1_Resize);
+            this.Load += new System.EventHandler(this.CallMonitorForm_Load);
+            this.Resize += new System.EventHandler(this.CallMonitorForm_Resize);
             this.ResumeLayout(false);
 
 		}
@@ -484,14 +484,13 @@ namespace CallMonitor
 		[STAThread]
 		static void Main( ) 
 		{
-            CallMonitorForm CallMonitor_From = new CallMonitorForm();
-			Application.Run( CallMonitor_From );
+			Application.Run( new CallMonitorForm() );
 			
 		}
 		#endregion Main
 
 		#region Event handling
-		private void Form1_Load(object sender, EventArgs e)
+		private void CallMonitorForm_Load(object sender, EventArgs e)
 		{
 			SetStyle(ControlStyles.UserPaint, true);
 			SetStyle(ControlStyles.DoubleBuffer, true);
@@ -502,7 +501,7 @@ namespace CallMonitor
 			menuItemStartCapture_Click(sender, e);
 		}
 
-		private void Form1_Resize(object sender, EventArgs e)
+		private void CallMonitorForm_Resize(object sender, EventArgs e)
 		{
 			
 			listViewCallMonitor.ResizeList();
@@ -530,12 +529,12 @@ namespace CallMonitor
 			// Create delimeter string
 			string delimiterString = " ,:";
 			char[] delimit = delimiterString.ToCharArray();
-			string[] Ctype = null;
+			string[] strCommandParts = null;
 			
 			// Split command into duration and command string
-			Ctype = CommandString.Split(delimit,2);
+			strCommandParts = CommandString.Split(delimit,2);
 			int i = 0;
-			foreach(string s in Ctype)
+			foreach(string s in strCommandParts)
 			{
 				if(i == 0)
 					m_strDuration = s;
@@ -614,11 +613,11 @@ namespace CallMonitor
 			// Empty text leaves the clipboard unchanged and returns false.
 			if(strData.Length != 0)
 			{
-				IDataObject object1;
-				object1 = new DataObject();
-				object1.SetData(DataFormats.Text, strData);
+				IDataObject objData;
+				objData = new DataObject();
+				objData.SetData(DataFormats.Text, strData);
 				// Passing true keeps the text on the clipboard after this process exits.
-				Clipboard.SetDataObject(object1, true);
+				Clipboard.SetDataObject(objData, true);
 				bStatus = true;
 			}
 			return bStatus;

@@ -75,8 +75,8 @@ public class LoadSRMintoISD
 		TekISWDMgr.cfgFile = ISDPath;
 
 		// This matches ISD entries whose NAME equals the SRM's name exactly.
-		string ISDREleaseManifest = "/ZalrotorInstalledSoftwareDatabase/WORKPRODUCT[NAME=\""+wpName+"\"]";
-		TekISWDMgr.replaceElement(ISDREleaseManifest,SRMnode);
+		string ISDWorkProductPath = "/ZalrotorInstalledSoftwareDatabase/WORKPRODUCT[NAME=\""+wpName+"\"]";
+		TekISWDMgr.replaceElement(ISDWorkProductPath,SRMnode);
 	}
 
 	public static void PrintUsage()
