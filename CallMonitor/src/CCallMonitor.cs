@@ -14,7 +14,7 @@ namespace CallMonitor
 		private const int DATE_TIME   = 0;
 		private const int DURATION    = 1;
 		private const int COMMAND_DATA = 2;
-		private const int COLOUMN_COUNT = 3;
+		private const int COLUMN_COUNT = 3;
 		 
 		private string m_strDateTime;
 		private string m_strDuration;
@@ -84,7 +84,7 @@ namespace CallMonitor
 			for(int nIndex = 0 ; nIndex < nCount ; nIndex++)
 			{
 				// Reads columns 0 to 2, so every item needs both sub-items that AppendList adds.
-				for(int nCol = 0 ; nCol < 3 ; nCol++)
+				for(int nCol = 0 ; nCol < COLUMN_COUNT ; nCol++)
 				{
 					strCallMonitorData += Items[nIndex].SubItems[nCol].Text + " \t ";					
 				}
@@ -148,7 +148,7 @@ namespace CallMonitor
 			for(int nIndex = 0 ; nIndex < nCount ; nIndex++)
 			{
 				int nItemIndex = SelectedIndices[nIndex];
-				for(int nCol = 0 ; nCol < 3 ; nCol++)
+				for(int nCol = 0 ; nCol < COLUMN_COUNT ; nCol++)
 				{
 					strCallMonitorData += Items[nItemIndex].SubItems[nCol].Text + " \t ";					
 				}

@@ -519,8 +519,7 @@ namespace CallMonitor
 			DateTime dt = DateTime.Now;
 			// Gives the short date and time, then seconds padded to 2 digits and milliseconds to
 			// 3. For example, 7 s and 42 ms give "07.042".
-			string TimeStamp = dt.ToShortDateString() + " " + dt.ToShortTimeString() + " " + dt.Second.ToString().PadLeft(2,'0') + "." + dt.Millisecond.ToString().PadLeft(3,'0');
-			return TimeStamp;
+			return dt.ToShortDateString() + " " + dt.ToShortTimeString() + " " + dt.Second.ToString().PadLeft(2,'0') + "." + dt.Millisecond.ToString().PadLeft(3,'0');
 		}
 
 		// Method to handle the callback fired by VISA PTY 0 event
@@ -824,7 +823,7 @@ namespace CallMonitor
 			float leftMargin = ev.MarginBounds.Left;
 			float topMargin = ev.MarginBounds.Top;
 			string line = null;
-			linesPerPage = (float) ev.MarginBounds.Height / myFont.GetHeight(ev.Graphics);
+			linesPerPage = ev.MarginBounds.Height / myFont.GetHeight(ev.Graphics);
 			string strData = m_strCallMonitorData;
 
 			//Print each line of the file.

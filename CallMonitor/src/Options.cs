@@ -392,7 +392,7 @@ namespace CallMonitor
 		{
 			SaveFileDialog saveDlg = new SaveFileDialog();
 			
-			saveDlg.InitialDirectory = textBoxLogFilePath.Text;;
+			saveDlg.InitialDirectory = textBoxLogFilePath.Text;
 			saveDlg.Filter = "Call Monitor Log (*.log)|*.log" ;
 			saveDlg.FileName = textBoxLogFilePath.Text;
 			saveDlg.FilterIndex = 2 ;

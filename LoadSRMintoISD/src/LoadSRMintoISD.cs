@@ -11,12 +11,12 @@ public class LoadSRMintoISD
 		if(args.Length == 2)
 		{
 			// This is checked before any file test, so "-remove" is never treated as an SRM path.
-			if(args[0].ToString()== "-remove")
+			if(args[0]== "-remove")
 			{
-				RemoveWorkProduct(args[1].ToString());
+				RemoveWorkProduct(args[1]);
 				return;
 			}
-			if(File.Exists(args[0].ToString())&& File.Exists(args[1].ToString()))
+			if(File.Exists(args[0])&& File.Exists(args[1]))
 			{
 				LoadISD(args[0],args[1]);
 			}	
